@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ClosePopup : MonoBehaviour
+{
+    public void Pop_Disappear()
+    {
+        gameObject.SetActive(false);
+        GameManager.Set_Popup(GameManager.POPUP_IDX.NONE);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UIItemShopCtrl : MonoBehaviour
+{
+    public void Start_CloseItemShop()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UITips : MonoBehaviour
+{
+    public void Pop_Disappear()
+    {
+        gameObject.SetActive(false);
+    }
+}

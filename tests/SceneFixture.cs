@@ -1,0 +1,43 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Every test loads the example's scene and plays it; the game keeps static state, so tests run
+/// one at a time and the scene is cleared after each.
+/// </summary>
+public abstract class SceneFixture : IDisposable
+{
+    protected SceneFixture()
+    {
+        UnityEngine.Random.InitState(1);
+        Scene.Load();
+        Host.Play();
+        Host.Step();
+    }
+
+    public void Dispose()
+    {
+        Host.Clear();
+    }
+
+    protected static GameObject Ui(string path)
+    {
+        return GameObject.Find("UI Canvas").transform.Find(path).gameObject;
+    }
+
+    protected static string Text(string path)
+    {
+        return Ui(path).GetComponent<UnityEngine.UI.Text>().text;
+    }
+
+    /// <summary>Clicks Start and waits out the slide and the start roar: the game is in PLAY.</summary>
+    protected static void StartRun()
+    {
+        Host.Run(0.5f);
+        Scene.Click("Page_Start/Panel_Buttons/Btn_Start");
+        Host.Run(2.2f);
+    }
+}
