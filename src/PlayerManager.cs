@@ -382,8 +382,9 @@ public class PlayerManager : MonoBehaviour
             {
                 Set_Action(GameManager.ACTION_IDX.IDLE, 0);
                 GameManager.Set_GameState(GameManager.GAME_STATE.PLAY);
-                // These coroutines are started here and again on each continue. Each one ends on
-                // its own once the state leaves PLAY or COUNTWAIT.
+                // These coroutines are started here. Each one ends on its own once the state
+                // leaves PLAY or COUNTWAIT; only Check_Health also stops on death, so a continue
+                // starts that one again.
                 Timing.RunCoroutine(Check_Health());    // timing plugin
                 Timing.RunCoroutine(Check_Enemy());    // timing plugin
                 Timing.RunCoroutine(Count_PlayTime(), Segment.LateUpdate);    // timing plugin
@@ -453,8 +454,8 @@ public class PlayerManager : MonoBehaviour
         {
             Get_AxisMove();
             // When no stick or key is held, a knob left off centre is snapped back and the move
-            // stops. The x+y sum misses positions where the two cancel.
-            if (!isArrowKey && !(m_StickTransform.localPosition.x + m_StickTransform.localPosition.y).Equals(0))
+            // stops.
+            if (!isArrowKey && !((Vector2)m_StickTransform.localPosition).sqrMagnitude.Equals(0))
             {
                 m_StickTransform.localPosition = new Vector2(0, 0);
                 if (m_iActionIndex.Equals(GameManager.ACTION_IDX.MOVE))
@@ -598,9 +599,8 @@ public class PlayerManager : MonoBehaviour
             if (GameManager.gData.isFollowCam)
             {
                 Vector3 axisChange = m_StickTransform.localPosition;
-                // This takes its angle from the keyboard axes rather than the knob, so it holds
-                // the last key direction.
-                m_fStickDirection = Mathf.Atan2(axisDistance.y, axisDistance.x) * Mathf.Rad2Deg;
+                // The knob's signed angle from its up, which is the body's facing in this mode.
+                m_fStickDirection = Mathf.Atan2(axisChange.x, axisChange.y) * Mathf.Rad2Deg;
                 float camAngleTemp = 360 - PlayerManager.pData.myTransform.eulerAngles.y;
                 m_vStartPosition.x = axisChange.x * Mathf.Cos(camAngleTemp * Mathf.Deg2Rad) - axisChange.y * Mathf.Sin(camAngleTemp * Mathf.Deg2Rad);
                 m_vStartPosition.y = 0;
@@ -1869,8 +1869,6 @@ public class PlayerManager : MonoBehaviour
                 set_BabyReady();
             }
             Timing.RunCoroutine(Check_Health());    // timing plugin
-            Timing.RunCoroutine(Check_Enemy());    // timing plugin
-            Timing.RunCoroutine(Count_PlayTime(), Segment.LateUpdate);    // timing plugin
 
             return true;
         }
@@ -1902,8 +1900,6 @@ public class PlayerManager : MonoBehaviour
                 set_BabyReady();
             }
             Timing.RunCoroutine(Check_Health());    // timing plugin
-            Timing.RunCoroutine(Check_Enemy());    // timing plugin
-            Timing.RunCoroutine(Count_PlayTime(), Segment.LateUpdate);    // timing plugin
 
             return true;
         }

@@ -274,17 +274,17 @@ public class StartManager : MonoBehaviour
             {"是", "예"},
             {"否", "아니요"}
         };
-        Text txt_NoGold_Title = pop_NoJewel.transform.Find("Panel_Ask/Txt_Title").GetComponent<Text>();
+        Text txt_NoGold_Title = pop_NoGold.transform.Find("Panel_Ask/Txt_Title").GetComponent<Text>();
         txt_NoGold_Title.font = GameManager.myFonts[lang];
         txt_NoGold_Title.fontSize = (30 - lang * 5);
         txt_NoGold_Title.text = txt_langs[0, lang];
 
-        Text txt_NoGold_Yes = pop_NoJewel.transform.Find("Btn_Yes/Txt_Yes").GetComponent<Text>();
+        Text txt_NoGold_Yes = pop_NoGold.transform.Find("Btn_Yes/Txt_Yes").GetComponent<Text>();
         txt_NoGold_Yes.font = GameManager.myFonts[lang];
         txt_NoGold_Yes.fontSize = (32 - lang * 6);
         txt_NoGold_Yes.text = txt_langs[1, lang];
 
-        Text txt_NoGold_No = pop_NoJewel.transform.Find("Btn_No/Txt_No").GetComponent<Text>();
+        Text txt_NoGold_No = pop_NoGold.transform.Find("Btn_No/Txt_No").GetComponent<Text>();
         txt_NoGold_No.font = GameManager.myFonts[lang];
         txt_NoGold_No.fontSize = (32 - lang * 6);
         txt_NoGold_No.text = txt_langs[2, lang];
