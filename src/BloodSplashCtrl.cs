@@ -1,9 +1,7 @@
 using UnityEngine;
 
-public class BloodSplashCtrl : MonoBehaviour
+public class BloodSplashCtrl : EffectCtrl
 {
-    private float m_fTime;
-
     // Found by PlayerManager.Awake, so it hides only now.
     void Start()
     {
@@ -13,16 +11,6 @@ public class BloodSplashCtrl : MonoBehaviour
     public void Set_BloodEffect(Transform _parent)
     {
         transform.position = _parent.position;
-        m_fTime = 0.5f;
-        gameObject.SetActive(true);
-    }
-
-    void Update()
-    {
-        m_fTime -= GameManager.m_fDeltaTime;
-        if (m_fTime <= 0f)
-        {
-            gameObject.SetActive(false);
-        }
+        Show_Effect(0.5f);
     }
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class DamageDigitCtrl : MonoBehaviour
+public class DamageDigitCtrl : EffectCtrl
 {
     // By colorIdx: 2 damage dealt, 4 damage taken, 5 heal.
     private static Color[] m_Colors = { Color.white, Color.white, Color.yellow, Color.white, Color.red, Color.green };
@@ -9,7 +9,6 @@ public class DamageDigitCtrl : MonoBehaviour
     private static string[] m_Labels = { "KILL ", "CRITICAL ", "MISS", "DODGE" };
 
     private Text txt_Digit;
-    private float m_fTime;
 
     void Awake()
     {
@@ -28,16 +27,6 @@ public class DamageDigitCtrl : MonoBehaviour
         txt_Digit.text = (textIdx < 0 ? "" : DamageDigitCtrl.m_Labels[textIdx]) + digit;
         txt_Digit.color = DamageDigitCtrl.m_Colors[_colorIdx];
         transform.position = _parent.position + _pos;
-        m_fTime = 1f;
-        gameObject.SetActive(true);
-    }
-
-    void Update()
-    {
-        m_fTime -= GameManager.m_fDeltaTime;
-        if (m_fTime <= 0f)
-        {
-            gameObject.SetActive(false);
-        }
+        Show_Effect(1f);
     }
 }
