@@ -174,9 +174,10 @@ public class StartManager : MonoBehaviour
             if (GameManager.savedGame.isRewarded)
             {
                 Debug.Log("start checking ad button.");
-                Timing.RunCoroutine(Check_AdButton());
                 txt_RemainTime.enabled = true;
                 rect_FreeGem.gameObject.SetActive(false);
+                // Its first step runs at once and may unlock the button, so it starts last.
+                Timing.RunCoroutine(Check_AdButton());
             }
             else
             {
