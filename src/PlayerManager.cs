@@ -1097,7 +1097,12 @@ public class PlayerManager : MonoBehaviour
             int MOVEINDEX_NEW = m_Animator.GetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.MOVEINDEX]);
 
             m_vTargetPosition = PlayerManager.pData.myPosition + PlayerManager.pData.myTransform.forward;
-            if (angle > 30 && angle <= 180)
+            // A stick held within 60 px walks (index 0); the turn and straight indices are the run's.
+            if (isStick && stickDistance <= 3600)
+            {
+                m_Animator.SetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.MOVEINDEX], 0);
+            }
+            else if (angle > 30 && angle <= 180)
             {
                 if (!MOVEINDEX_NEW.Equals(2))
                 {
