@@ -995,6 +995,8 @@ public class PlayerManager : MonoBehaviour
 
         // A panicking creature is always caught by the types that use a threshold (99 beats 50 and
         // 70).
+        // Only a grab below sets it true again: a bite's earlier hit must not read as a grab.
+        isBitten = false;
         int chance = UnityEngine.Random.Range(0, 100);
         if (dinoHandler.isPanic)
         {
@@ -1284,7 +1286,7 @@ public class PlayerManager : MonoBehaviour
             {
                 // Tall targets get the upward bite when their mark is above the jaw: 1 unit above
                 // for one type, any amount for the other.
-                if (trans_HoldedOne.position.y + m_vAlarmPos.y > PlayerManager.pData.myTransJaw.position.y + 1f)
+                if (trans_HoldedOne.position.y + dinoHandler.m_vAlarmPos.y > PlayerManager.pData.myTransJaw.position.y + 1f)
                 {
                     m_Animator.SetBool(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITE], true);
                     m_Animator.SetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITEINDEX], 3);
@@ -1293,7 +1295,7 @@ public class PlayerManager : MonoBehaviour
             }
             else if (dinoHandler.m_iDinoType.Equals(GameManager.DINO_IDX.PTERANODON))
             {
-                if (trans_HoldedOne.position.y + m_vAlarmPos.y > PlayerManager.pData.myTransJaw.position.y)
+                if (trans_HoldedOne.position.y + dinoHandler.m_vAlarmPos.y > PlayerManager.pData.myTransJaw.position.y)
                 {
                     m_Animator.SetBool(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITE], true);
                     m_Animator.SetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITEINDEX], 3);
