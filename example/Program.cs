@@ -35,10 +35,9 @@ public static class Program
         Show("The stick runs the dinosaur forward to " + PlayerManager.pData.myPosition);
 
         DinoHandler prey = Scene.dinos[0];
-        prey.transform.position = PlayerManager.pData.myTransJaw.position + new Vector3(0f, 0f, 2f);
         Scene.player.SendMessage("OnCollisionEnter", new Collision(prey.gameObject));
         Host.Run(0.2f);
-        Show("It bumps a " + prey.m_iDinoType + ": the target's health shows");
+        Show("It runs into a " + prey.m_iDinoType + " in its path: the target's health shows");
 
         Scene.Click("Page_InGame/Panel_Buttons/Btn_Attack");
         Host.Step();

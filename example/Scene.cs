@@ -94,7 +94,7 @@ public static class Scene
 
         dinos = new[]
         {
-            Dino(GameManager.DINO_IDX.VELOCIRAPTOR, 3, 0, 120f, new Vector3(-40f, 2f, 40f)),
+            Dino(GameManager.DINO_IDX.VELOCIRAPTOR, 3, 0, 120f, new Vector3(0f, 2f, 26f)),
             Dino(GameManager.DINO_IDX.MAIASAURA, 2, 2, 300f, new Vector3(40f, 2f, 40f)),
             Dino(GameManager.DINO_IDX.COMPSOGNATHUS, 1, 1, 40f, new Vector3(-40f, 2f, -40f)),
             Dino(GameManager.DINO_IDX.PTERANODON, 2, 1, 80f, new Vector3(40f, 8f, -40f))

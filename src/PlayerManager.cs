@@ -993,10 +993,10 @@ public class PlayerManager : MonoBehaviour
             return isBitten;
         }
 
-        // A panicking creature is always caught by the types that use a threshold (99 beats 50 and
-        // 70).
         // Only a grab below sets it true again: a bite's earlier hit must not read as a grab.
         isBitten = false;
+        // A panicking creature is always caught by the types that use a threshold (99 beats 50 and
+        // 70).
         int chance = UnityEngine.Random.Range(0, 100);
         if (dinoHandler.isPanic)
         {
