@@ -15,7 +15,7 @@ public class ItemsAndContinueTests : SceneFixture
     static float Hp => Bar.fillAmount * 200f;
     static bool On(string p) => Ui(p).activeSelf;
 
-    static bool Get(G.ITEM_IDX i) => P.Get_Item(i, D.myPosition + Vector3.right * 9f);
+    static bool Get(G.ITEM_IDX i) => P.Get_Item(i, D.myPosition + new Vector3(9f, 0f, 0f));
 
     static void Die()
     {

@@ -99,10 +99,10 @@ public class MovementTests : SceneFixture
         Assert.Equal(A.IDLE, P.m_iActionIndex);
         Assert.Equal(1f, Hold(0, 30, 5).z, 4);
         Assert.Equal(A.MOVE, P.m_iActionIndex);
-        Assert.Equal(new Vector3(0, 30), Knob);
+        Assert.Equal(new Vector3(0, 30, 0), Knob);
         Hold(0, 80, 1);
         Assert.Equal(1.6f, Hold(0, 80, 4).z, 4);
-        Assert.True(Knob == new Vector3(0, 50));
+        Assert.True(Knob == new Vector3(0, 50, 0));
         Hold(80, 0, 150);
         Assert.Equal(0.4f, Hold(80, 0, 1).x, 2);
         P.Set_StickUp();
@@ -128,7 +128,7 @@ public class MovementTests : SceneFixture
         Host.SetAxis("Vertical", 1);
         Host.Run(3f);
         Assert.Equal(A.MOVE, P.m_iActionIndex);
-        Assert.Equal(new Vector3(-40, 40), Knob);
+        Assert.Equal(new Vector3(-40, 40, 0), Knob);
         Assert.Equal(315f, Yaw, 0);
         Host.SetAxis("Horizontal", 0);
         Host.SetAxis("Vertical", 0);

@@ -300,7 +300,7 @@ namespace UnityEngine
     {
         public static void Log(object message)
         {
-            Host.log.Add(message.ToString());
+            Host.Log.Add(message.ToString());
             Console.WriteLine(message);
         }
 
@@ -316,7 +316,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { prefs[key] = value; }
         public static string GetString(string key, string defaultValue = "") { return prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { prefs[key] = value; }
-        public static bool HasKey(string key) { return prefs.ContainsKey(key); }
     }
 
     public static class JsonUtility
@@ -415,14 +414,13 @@ namespace UnityEngine
     public static class Host
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly List<string> log = new List<string>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         public static readonly List<string> NativeCalls = new List<string>();
         private static double s_dTime;
         public static bool isPlaying { get; private set; }
 
         /// <summary>Every line that Debug.Log printed since the scene was cleared.</summary>
-        public static List<string> Log { get { return log; } }
+        public static readonly List<string> Log = new List<string>();
 
         public static void Play()
         {
@@ -492,7 +490,7 @@ namespace UnityEngine
             PlayerPrefs.prefs.Clear();
             Input.axes.Clear();
             NativeCalls.Clear();
-            log.Clear();
+            Log.Clear();
         }
 
         internal static void Activate(GameObject go, bool on)
