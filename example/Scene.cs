@@ -85,7 +85,7 @@ public static class Scene
         player.obj_Extra2.SetActive(false);
 
         Add(null, "Effect20", typeof(ShockWaveCtrl), typeof(Collider));
-        Add(null, "Eff_DamageDigits", typeof(Text), typeof(DamageDigitCtrl));
+        Add(Add(null, "Eff_DamageDigits", typeof(DamageDigitCtrl)).transform, "Txt_Digit", typeof(Text), typeof(EffectCtrl)).SetActive(false);
         Add(null, "Eff_BloodSplash", typeof(BloodSplashCtrl));
         GameObject cam = Add(null, "Main Camera", typeof(FollowTarget));
         cam.transform.position = new Vector3(0f, 20f, -30f);

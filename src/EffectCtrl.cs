@@ -7,7 +7,7 @@ public class EffectCtrl : MonoBehaviour
 {
     protected float m_fTime;
 
-    protected void Show_Effect(float time)
+    public void Show_Effect(float time)
     {
         m_fTime = time;
         gameObject.SetActive(true);

@@ -30,7 +30,6 @@ public class CombatTests : SceneFixture
     }
 
     static int Bi() => P.GetComponentInChildren<Animator>().GetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITEINDEX]);
-    static string Dig() => GameObject.Find("Eff_DamageDigits")?.GetComponent<Text>().text;
     static float Bar() => Ui(G + "/Img_HealthBar").GetComponent<Image>().fillAmount;
 
     [Fact]
@@ -61,7 +60,7 @@ public class CombatTests : SceneFixture
         Bite(d, 28);
         Assert.Equal(2, Bi());
         Assert.True(jaw.isAttack);
-        Assert.Equal("CRITICAL 30", Dig());
+        Assert.Equal("CRITICAL 30", ShownDigits());
         Assert.Equal(89.34f, d.m_fHP, 2);
         Assert.Equal(d.m_fHP / 120f, Bar(), 4);
         Assert.False(d.isBiting);
@@ -97,7 +96,7 @@ public class CombatTests : SceneFixture
         Assert.Equal(4, Bi());
         Random.InitState(4);
         P.Check_Bite();
-        Assert.Equal("CRITICAL 42", Dig());
+        Assert.Equal("CRITICAL 42", ShownDigits());
         Assert.Equal(37.19f, d.m_fHP, 2);
     }
 
@@ -115,7 +114,7 @@ public class CombatTests : SceneFixture
         P.End_Hold();
         Assert.Null(d.transform.parent);
         Assert.Equal(0f, d.m_fHP);
-        Assert.Equal("+20", Dig());
+        Assert.Equal("+20", ShownDigits());
         Assert.False(PlayerManager.pData.isCatching);
         Assert.Equal(A.IDLE, P.m_iActionIndex);
     }
@@ -127,7 +126,9 @@ public class CombatTests : SceneFixture
         DinoHandler d = Put(0, 0, 2);
         d.m_fHP = 1;
         Bite(d, 1);
-        Assert.Equal("+36", Dig());
+        Assert.Equal("KILL 25, +36", ShownDigits());
+        Assert.Equal(d.transform.position + d.m_vAlarmPos, ShownDigitTexts()[0].transform.position);
+        Assert.Equal(PlayerManager.pData.myPosition + new Vector3(0, 6, 0), ShownDigitTexts()[1].transform.position);
         Host.Step();
         P.Check_GameHealth(d);
         Assert.Equal(1, GameManager.savedGame.Kill);
@@ -150,7 +151,7 @@ public class CombatTests : SceneFixture
         Assert.True(d.isBiting);
         Host.Run(0.3f);
         Assert.False(d.isBiting);
-        Assert.Equal("CRITICAL 20", Dig());
+        Assert.Equal("CRITICAL 20", ShownDigits());
         Assert.Equal(A.HIT, P.m_iActionIndex);
         SpriteRenderer mark = P.transform.Find("Mark_Alarm").GetComponent<SpriteRenderer>();
         Assert.True(mark.enabled);
@@ -162,6 +163,10 @@ public class CombatTests : SceneFixture
         Host.Run(0.3f);
         Assert.Equal(A.IDLE, P.m_iActionIndex);
         Assert.False(mark.enabled);
+        d.transform.position = PlayerManager.pData.myPosition + new Vector3(0, 0, 5);
+        Random.InitState(14);
+        Host.Run(0.6f);
+        Assert.Equal("MISS", ShownDigits());
     }
 
     [Fact]
@@ -186,7 +191,7 @@ public class CombatTests : SceneFixture
         DinoHandler d = Put(0, 0, 6.5f);
         Bite(d, 1);
         Assert.Equal(0, Bi());
-        Assert.Equal("MISS", Dig());
+        Assert.Equal("MISS", ShownDigits());
         Assert.Equal(120f, d.m_fHP);
         P.End_Bite();
         Bite(Put(1, -3, 0), 1);
@@ -229,7 +234,7 @@ public class CombatTests : SceneFixture
         d.position = PlayerManager.pData.myPosition + new Vector3(0, 0, 3);
         Scene.Click("Page_InGame/Panel_Buttons/Panel_Skill_0");
         Host.Run(1f);
-        Assert.Null(Dig());
+        Assert.Equal("", ShownDigits());
         (d.position, v) = (v, d.position);
         Host.Run(98f);
         d.position = v;
@@ -238,7 +243,7 @@ public class CombatTests : SceneFixture
             Host.Step();
         }
         Assert.False(P.Get_HP());
-        Assert.Null(Dig());
+        Assert.Equal("", ShownDigits());
         Assert.Equal(A.IDLE, P.m_iActionIndex);
         Host.Run(0.5f);
         Assert.Equal(A.DIE, P.m_iActionIndex);

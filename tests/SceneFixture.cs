@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,26 @@ public abstract class SceneFixture : IDisposable
     protected static string Text(string path)
     {
         return Ui(path).GetComponent<UnityEngine.UI.Text>().text;
+    }
+
+    /// <summary>The texts of the damage digits shown, in the digits' order, joined by ", ".</summary>
+    protected static string ShownDigits()
+    {
+        return string.Join(", ", ShownDigitTexts().ConvertAll(digit => digit.text));
+    }
+
+    protected static List<UnityEngine.UI.Text> ShownDigitTexts()
+    {
+        Transform digits = GameObject.Find("Eff_DamageDigits").transform;
+        List<UnityEngine.UI.Text> shown = new List<UnityEngine.UI.Text>();
+        for (int i = 0; i < digits.childCount; i++)
+        {
+            if (digits.GetChild(i).gameObject.activeSelf)
+            {
+                shown.Add(digits.GetChild(i).GetComponent<UnityEngine.UI.Text>());
+            }
+        }
+        return shown;
     }
 
     /// <summary>Clicks Start and waits out the slide and the start roar: the game is in PLAY.</summary>

@@ -146,7 +146,7 @@ public class SkillTests : SceneFixture
         float z = D.myPosition.z;
         Host.Step();
         Assert.Equal(Act.DODGE, P.m_iActionIndex);
-        Assert.Equal("DODGE", GameObject.Find("Eff_DamageDigits").GetComponent<Text>().text);
+        Assert.Equal("DODGE", ShownDigits());
         Host.Run(1.4f);
         Assert.Equal(Act.DODGE, P.m_iActionIndex);
         Assert.True(D.myPosition.z < z - 1);
