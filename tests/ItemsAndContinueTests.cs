@@ -2,158 +2,154 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using G = GameManager;
 
 public class ItemsAndContinueTests : SceneFixture
 {
-    const string Yes = "Pop_AskContinue/Btn_Yes", Ask = "Pop_AskContinue", Over = "Page_InGame/Panel_GameOver";
-    static readonly FieldInfo F = typeof(PlayerManager).GetField("m_fHP", BindingFlags.NonPublic | BindingFlags.Instance);
-    static PlayerManager P => Scene.player;
-    static PlayerManager.PlayerData D => PlayerManager.pData;
-    static G.SavedGame S => G.savedGame;
-    static Image Bar => Ui("Page_InGame/Img_HealthBar").GetComponent<Image>();
-    static float Hp => Bar.fillAmount * 200f;
-    static bool On(string p) => Ui(p).activeSelf;
+    const string ContinueYesButton = "Pop_AskContinue/Btn_Yes", AskContinuePopup = "Pop_AskContinue", GameOverPanel = "Page_InGame/Panel_GameOver";
+    static readonly FieldInfo HealthField = typeof(PlayerManager).GetField("m_fHP", BindingFlags.NonPublic | BindingFlags.Instance);
+    static Image HealthBar => UiObject("Page_InGame/Img_HealthBar").GetComponent<Image>();
+    static float PlayerHealth => HealthBar.fillAmount * 200f;
+    static bool IsShown(string path) => UiObject(path).activeSelf;
 
-    static bool Get(G.ITEM_IDX i) => P.Get_Item(i, D.myPosition + new Vector3(9f, 0f, 0f));
+    static bool GetItem(GameManager.ITEM_IDX item) => Scene.player.Get_Item(item, PlayerManager.pData.myPosition + new Vector3(9f, 0f, 0f));
 
     static void Die()
     {
-        F.SetValue(P, 1f);
+        HealthField.SetValue(Scene.player, 1f);
         Host.Run(0.6f);
     }
 
-    static void Bite(DinoHandler d)
+    static void Bite(DinoHandler dino)
     {
-        d.transform.position = D.myTransJaw.position;
-        P.SendMessage("OnCollisionEnter", new Collision(d.gameObject));
+        dino.transform.position = PlayerManager.pData.myTransJaw.position;
+        Scene.player.SendMessage("OnCollisionEnter", new Collision(dino.gameObject));
         Scene.Click("Page_InGame/Panel_Buttons/Btn_Attack");
         Host.Run(0.2f);
-        D.myTransJaw.SendMessage("OnTriggerEnter", d.GetComponent<Collider>());
-        P.Check_Bite();
-        P.End_Bite();
+        PlayerManager.pData.myTransJaw.SendMessage("OnTriggerEnter", dino.GetComponent<Collider>());
+        Scene.player.Check_Bite();
+        Scene.player.End_Bite();
     }
 
-    static void Kill(DinoHandler d)
+    static void Kill(DinoHandler dino)
     {
-        Get(G.ITEM_IDX.MUSHROOM);
+        GetItem(GameManager.ITEM_IDX.MUSHROOM);
         Host.Run(2.1f);
-        Bite(d);
+        Bite(dino);
     }
 
     [Fact]
     public void Jewel_AddsASavedJewelAndShowsIt()
     {
         StartRun();
-        Assert.True(Get(G.ITEM_IDX.JEWEL));
-        Assert.Equal(1, S.Jewel);
+        Assert.True(GetItem(GameManager.ITEM_IDX.JEWEL));
+        Assert.Equal(1, GameManager.savedGame.Jewel);
         Assert.Contains("\"Jewel\":1,", PlayerPrefs.GetString("SavedGame"));
         Assert.Equal("1", Text("Page_InGame/Txt_Jewel"));
         Assert.Equal("JEWEL +1", Text("Page_InGame/Eff_Text"));
-        Assert.True(On("Page_InGame/Eff_Text") && On("Page_InGame/Eff_Jewel"));
+        Assert.True(IsShown("Page_InGame/Eff_Text") && IsShown("Page_InGame/Eff_Jewel"));
     }
 
     [Fact]
     public void Jewel_RefusedOutsidePlayWhileBitingOrHolding()
     {
-        Assert.False(Get(G.ITEM_IDX.JEWEL));
+        Assert.False(GetItem(GameManager.ITEM_IDX.JEWEL));
         StartRun();
         Scene.Click("Page_InGame/Panel_Buttons/Btn_Attack");
-        Assert.False(Get(G.ITEM_IDX.JEWEL));
+        Assert.False(GetItem(GameManager.ITEM_IDX.JEWEL));
         Bite(Scene.dinos[2]);
-        Assert.True(D.isCatching);
-        Assert.False(Get(G.ITEM_IDX.JEWEL));
-        Assert.Equal(0, S.Jewel);
+        Assert.True(PlayerManager.pData.isCatching);
+        Assert.False(GetItem(GameManager.ITEM_IDX.JEWEL));
+        Assert.Equal(0, GameManager.savedGame.Jewel);
     }
 
     [Fact]
     public void Eggs_HealAndEatFacingTheItemForTwoSeconds()
     {
         StartRun();
-        S.Level_Item_Meat = 1;
-        F.SetValue(P, 100f);
-        Assert.True(Get(G.ITEM_IDX.EGGS));
+        GameManager.savedGame.Level_Item_Meat = 1;
+        HealthField.SetValue(Scene.player, 100f);
+        Assert.True(GetItem(GameManager.ITEM_IDX.EGGS));
         Host.SetAxis("Vertical", 1f);
-        Vector3 p = D.myPosition;
+        Vector3 eatingPosition = PlayerManager.pData.myPosition;
         Host.Run(1.9f);
-        Assert.Equal(G.ACTION_IDX.EAT, P.m_iActionIndex);
-        Assert.Equal(p, D.myPosition);
-        Assert.Equal(165f, Hp, 1);
-        Assert.InRange(D.myTransform.eulerAngles.y, 85f, 91f);
+        Assert.Equal(GameManager.ACTION_IDX.EAT, Scene.player.m_iActionIndex);
+        Assert.Equal(eatingPosition, PlayerManager.pData.myPosition);
+        Assert.Equal(165f, PlayerHealth, 1);
+        Assert.InRange(PlayerManager.pData.myTransform.eulerAngles.y, 85f, 91f);
         Host.Run(0.2f);
-        Assert.Equal(G.ACTION_IDX.MOVE, P.m_iActionIndex);
-        Assert.NotEqual(p, D.myPosition);
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
+        Assert.NotEqual(eatingPosition, PlayerManager.pData.myPosition);
     }
 
     [Fact]
     public void Mushroom_InvincibleForItsTimeRestartedByASecondThenEnds()
     {
         StartRun();
-        S.Level_Item_Bone = 1;
+        GameManager.savedGame.Level_Item_Bone = 1;
         Kill(Scene.dinos[0]);
         Assert.Equal(0f, Scene.dinos[0].m_fHP);
-        Assert.Equal(Color.yellow, Bar.color);
+        Assert.Equal(Color.yellow, HealthBar.color);
         Host.Run(0.5f);
-        float h = Hp;
-        Scene.dinos[1].transform.position = D.myPosition;
+        float health = PlayerHealth;
+        Scene.dinos[1].transform.position = PlayerManager.pData.myPosition;
         Host.Run(3f);
-        Assert.Equal(h, Hp);
+        Assert.Equal(health, PlayerHealth);
         Assert.Equal("20", Text("Page_InGame/Panel_Invincible/Txt_Remain"));
-        Assert.True(Get(G.ITEM_IDX.MUSHROOM));
+        Assert.True(GetItem(GameManager.ITEM_IDX.MUSHROOM));
         Assert.Equal("25", Text("Page_InGame/Panel_Invincible/Txt_Remain"));
         Host.Run(24.9f);
-        Assert.True(On("Page_InGame/Panel_Invincible"));
+        Assert.True(IsShown("Page_InGame/Panel_Invincible"));
         Host.Run(0.2f);
-        Assert.False(On("Page_InGame/Panel_Invincible") || D.isInvincible);
+        Assert.False(IsShown("Page_InGame/Panel_Invincible") || PlayerManager.pData.isInvincible);
         Host.Run(0.2f);
-        Assert.Equal(Color.white, Bar.color);
+        Assert.Equal(Color.white, HealthBar.color);
     }
 
     [Fact]
     public void Drain_OnceIdleTwiceWalkingThriceRunningThenDeathAsksContinue()
     {
         StartRun();
-        float L(float s) { float h = Hp; Host.Run(s); return h - Hp; }
-        Assert.Equal(2f, L(1f), 2);
-        P.Set_StickDown();
-        P.Get_StickMove(new Vector2(0f, 30f));
-        Assert.Equal(4f, L(1f), 2);
-        P.Set_StickUp();
+        float Drain(float seconds) { float health = PlayerHealth; Host.Run(seconds); return health - PlayerHealth; }
+        Assert.Equal(2f, Drain(1f), 2);
+        Scene.player.Set_StickDown();
+        Scene.player.Get_StickMove(new Vector2(0f, 30f));
+        Assert.Equal(4f, Drain(1f), 2);
+        Scene.player.Set_StickUp();
         Host.SetAxis("Vertical", 1f);
-        Assert.Equal(6f, L(1f), 2);
+        Assert.Equal(6f, Drain(1f), 2);
         Host.SetAxis("Vertical", 0f);
         Die();
-        Assert.Equal(G.ACTION_IDX.DIE, P.m_iActionIndex);
-        Assert.True(On(Ask));
-        Assert.Equal(G.POPUP_IDX.ASKCONTINUE, G.m_iPopupIndex);
-        Assert.Equal(0f, Bar.fillAmount);
+        Assert.Equal(GameManager.ACTION_IDX.DIE, Scene.player.m_iActionIndex);
+        Assert.True(IsShown(AskContinuePopup));
+        Assert.Equal(GameManager.POPUP_IDX.ASKCONTINUE, GameManager.m_iPopupIndex);
+        Assert.Equal(0f, HealthBar.fillAmount);
     }
 
     [Fact]
     public void Continue_CostsOneTwoThreeJewelsThenDeathIsGameOver()
     {
         StartRun();
-        S.Jewel = 6;
+        GameManager.savedGame.Jewel = 6;
         for (int i = 1; i < 4; i++)
         {
             Die();
-            Scene.Click(Yes);
-            Assert.Equal(6 - i * (i + 1) / 2, S.Jewel);
-            Assert.False(On(Ask));
-            Assert.True(Bar.fillAmount > 0.99f);
+            Scene.Click(ContinueYesButton);
+            Assert.Equal(6 - i * (i + 1) / 2, GameManager.savedGame.Jewel);
+            Assert.False(IsShown(AskContinuePopup));
+            Assert.True(HealthBar.fillAmount > 0.99f);
             Host.Run(2.9f);
-            Assert.Equal(G.GAME_STATE.COUNTWAIT, G.m_iGameState);
+            Assert.Equal(GameManager.GAME_STATE.COUNTWAIT, GameManager.m_iGameState);
             Host.Run(0.2f);
-            Assert.Equal(G.GAME_STATE.PLAY, G.m_iGameState);
-            Assert.Equal(G.POPUP_IDX.NONE, G.m_iPopupIndex);
-            float h = Hp;
+            Assert.Equal(GameManager.GAME_STATE.PLAY, GameManager.m_iGameState);
+            Assert.Equal(GameManager.POPUP_IDX.NONE, GameManager.m_iPopupIndex);
+            float health = PlayerHealth;
             Host.Run(1f);
-            Assert.True(Hp < h);
+            Assert.True(PlayerHealth < health);
         }
         Die();
-        Assert.False(On(Ask));
-        Assert.True(On(Over));
-        Assert.Equal(G.GAME_STATE.GAMEOVER, G.m_iGameState);
+        Assert.False(IsShown(AskContinuePopup));
+        Assert.True(IsShown(GameOverPanel));
+        Assert.Equal(GameManager.GAME_STATE.GAMEOVER, GameManager.m_iGameState);
     }
 
     [Fact]
@@ -162,17 +158,17 @@ public class ItemsAndContinueTests : SceneFixture
         StartRun();
         Die();
         PlayerManager.isAd = true;
-        Scene.Click(Yes);
-        Assert.False(PlayerManager.isAd || On(Ask));
-        Assert.Equal(G.GAME_STATE.COUNTWAIT, G.m_iGameState);
-        S.Jewel = 1;
+        Scene.Click(ContinueYesButton);
+        Assert.False(PlayerManager.isAd || IsShown(AskContinuePopup));
+        Assert.Equal(GameManager.GAME_STATE.COUNTWAIT, GameManager.m_iGameState);
+        GameManager.savedGame.Jewel = 1;
         Host.Run(3.1f);
         Die();
-        Scene.Click(Yes);
-        Assert.Equal(1, S.Jewel);
-        Assert.False(On(Ask));
-        Assert.True(On("Pop_NoJewel"));
-        Assert.Equal(G.POPUP_IDX.NOJEWEL, G.m_iPopupIndex);
+        Scene.Click(ContinueYesButton);
+        Assert.Equal(1, GameManager.savedGame.Jewel);
+        Assert.False(IsShown(AskContinuePopup));
+        Assert.True(IsShown("Pop_NoJewel"));
+        Assert.Equal(GameManager.POPUP_IDX.NOJEWEL, GameManager.m_iPopupIndex);
     }
 
     [Fact]
@@ -185,46 +181,46 @@ public class ItemsAndContinueTests : SceneFixture
         Host.Run(20f);
         Die();
         Scene.Click("Pop_AskContinue/Btn_No");
-        Assert.False(On(Ask));
+        Assert.False(IsShown(AskContinuePopup));
         Assert.Equal("edu.Ka.showKds(interstitial, 6)", Host.NativeCalls[^1]);
-        Assert.True(On(Over));
-        Assert.Equal("33 2 1 00:23", string.Join(" ", Text(Over + "/Txt_Score"), Text(Over + "/Txt_Coin"),
-            Text(Over + "/Txt_Kill"), Text(Over + "/Txt_PlayTime")));
-        Assert.Equal(G.GAME_STATE.GAMEOVER, G.m_iGameState);
+        Assert.True(IsShown(GameOverPanel));
+        Assert.Equal("33 2 1 00:23", string.Join(" ", Text(GameOverPanel + "/Txt_Score"), Text(GameOverPanel + "/Txt_Coin"),
+            Text(GameOverPanel + "/Txt_Kill"), Text(GameOverPanel + "/Txt_PlayTime")));
+        Assert.Equal(GameManager.GAME_STATE.GAMEOVER, GameManager.m_iGameState);
     }
 
     [Fact]
     public void Home_ReadyWithFullHpAndASecondRunFromZero()
     {
         StartRun();
-        Get(G.ITEM_IDX.JEWEL);
+        GetItem(GameManager.ITEM_IDX.JEWEL);
         Die();
         Scene.Click("Pop_AskContinue/Btn_No");
         Assert.Equal("edu.Ka.showKds(native, 6)", Host.NativeCalls[^1]);
-        Scene.Click(Over + "/Btn_Home");
-        Assert.False(On(Over) || On("Page_InGame"));
-        Assert.Equal(G.GAME_STATE.READY, G.m_iGameState);
-        Assert.Equal(200f, F.GetValue(P));
-        Assert.Null(P.Get_AttackedOne());
-        Assert.True(On("Page_Start"));
+        Scene.Click(GameOverPanel + "/Btn_Home");
+        Assert.False(IsShown(GameOverPanel) || IsShown("Page_InGame"));
+        Assert.Equal(GameManager.GAME_STATE.READY, GameManager.m_iGameState);
+        Assert.Equal(200f, HealthField.GetValue(Scene.player));
+        Assert.Null(Scene.player.Get_AttackedOne());
+        Assert.True(IsShown("Page_Start"));
         StartRun();
-        Assert.Equal(G.GAME_STATE.PLAY, G.m_iGameState);
+        Assert.Equal(GameManager.GAME_STATE.PLAY, GameManager.m_iGameState);
         Assert.Equal("0", Text("Page_InGame/Txt_Jewel"));
-        Assert.InRange(S.PlayTime, 0, 1);
+        Assert.InRange(GameManager.savedGame.PlayTime, 0, 1);
     }
 
     [Fact]
     public void PlayTime_OneASecondOnlyWithNoPopupAlsoAfterAContinue()
     {
         StartRun();
-        S.Jewel = 1;
-        int T(float s) { int t = S.PlayTime; Host.Run(s); return S.PlayTime - t; }
-        Assert.Equal(3, T(3f));
+        GameManager.savedGame.Jewel = 1;
+        int PlayTimeAfter(float seconds) { int playTime = GameManager.savedGame.PlayTime; Host.Run(seconds); return GameManager.savedGame.PlayTime - playTime; }
+        Assert.Equal(3, PlayTimeAfter(3f));
         Die();
-        Assert.Equal(0, T(3f));
-        Scene.Click(Yes);
-        Assert.Equal(0, T(2.9f));
+        Assert.Equal(0, PlayTimeAfter(3f));
+        Scene.Click(ContinueYesButton);
+        Assert.Equal(0, PlayTimeAfter(2.9f));
         Host.Run(0.2f);
-        Assert.Equal(5, T(5f));
+        Assert.Equal(5, PlayTimeAfter(5f));
     }
 }

@@ -24,14 +24,14 @@ public abstract class SceneFixture : IDisposable
         Host.Clear();
     }
 
-    protected static GameObject Ui(string path)
+    protected static GameObject UiObject(string path)
     {
         return GameObject.Find("UI Canvas").transform.Find(path).gameObject;
     }
 
     protected static string Text(string path)
     {
-        return Ui(path).GetComponent<UnityEngine.UI.Text>().text;
+        return UiObject(path).GetComponent<UnityEngine.UI.Text>().text;
     }
 
     /// <summary>The texts of the damage digits shown, in the digits' order, joined by ", ".</summary>

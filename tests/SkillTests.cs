@@ -2,138 +2,134 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Act = GameManager.ACTION_IDX;
 
 public class SkillTests : SceneFixture
 {
-    static PlayerManager P => Scene.player;
-    static PlayerManager.PlayerData D => PlayerManager.pData;
-    static GameManager.SavedGame S => GameManager.savedGame;
-    static float Hp => Ui("Page_InGame/Img_HealthBar").GetComponent<Image>().fillAmount * 200;
+    static float PlayerHealth => UiObject("Page_InGame/Img_HealthBar").GetComponent<Image>().fillAmount * 200;
 
-    static Button B(int i) => Ui("Page_InGame/Panel_Buttons/Panel_Skill_" + i).GetComponent<Button>();
+    static Button SkillButton(int skillIndex) => UiObject("Page_InGame/Panel_Buttons/Panel_Skill_" + skillIndex).GetComponent<Button>();
 
-    static void C(int i) => Scene.Click("Page_InGame/Panel_Buttons/Panel_Skill_" + i);
+    static void ClickSkill(int skillIndex) => Scene.Click("Page_InGame/Panel_Buttons/Panel_Skill_" + skillIndex);
 
-    static DinoHandler Near(int i, float dz)
+    static DinoHandler Near(int dinoIndex, float forward)
     {
-        DinoHandler d = Scene.dinos[i];
-        d.transform.position = D.myTransJaw.position + new Vector3(0, 0, dz);
-        P.SendMessage("OnCollisionEnter", new Collision(d.gameObject));
-        return d;
+        DinoHandler dino = Scene.dinos[dinoIndex];
+        dino.transform.position = PlayerManager.pData.myTransJaw.position + new Vector3(0, 0, forward);
+        Scene.player.SendMessage("OnCollisionEnter", new Collision(dino.gameObject));
+        return dino;
     }
 
     static void Pull(float x, float y)
     {
-        P.Get_StickMove(new Vector2(x, y));
-        P.Get_StickMove(new Vector2(x, y));
+        Scene.player.Get_StickMove(new Vector2(x, y));
+        Scene.player.Get_StickMove(new Vector2(x, y));
     }
 
     static void Bite()
     {
         Scene.Click("Page_InGame/Panel_Buttons/Btn_Attack");
         Host.Step();
-        P.End_Bite();
-        P.Set_StickDown();
+        Scene.player.End_Bite();
+        Scene.player.Set_StickDown();
     }
 
     [Fact]
     public void Roar_HoldsPanicsAndCoolsDown()
     {
         StartRun();
-        S.Level_Skill_Cry = 11;
-        DinoHandler d = Near(0, -2);
-        float hp = Hp;
-        Assert.NotNull(P.Get_AttackedOne());
-        C(0);
-        Assert.Null(P.Get_AttackedOne());
-        Assert.False(B(0).interactable);
+        GameManager.savedGame.Level_Skill_Cry = 11;
+        DinoHandler dino = Near(0, -2);
+        float health = PlayerHealth;
+        Assert.NotNull(Scene.player.Get_AttackedOne());
+        ClickSkill(0);
+        Assert.Null(Scene.player.Get_AttackedOne());
+        Assert.False(SkillButton(0).interactable);
         Host.Run(0.85f);
-        Assert.False(D.isRoar);
+        Assert.False(PlayerManager.pData.isRoar);
         Host.Run(0.1f);
-        Assert.True(D.isRoar);
+        Assert.True(PlayerManager.pData.isRoar);
         Host.Run(0.5f);
-        Assert.Equal(Act.ROAR, P.m_iActionIndex);
-        Assert.Equal(hp, Hp);
+        Assert.Equal(GameManager.ACTION_IDX.ROAR, Scene.player.m_iActionIndex);
+        Assert.Equal(health, PlayerHealth);
         Host.Run(0.1f);
-        Assert.Equal(Act.IDLE, P.m_iActionIndex);
-        Assert.All(Scene.dinos, x => Assert.True(x.isPanic));
-        P.Button_Roar();
-        Assert.Equal(Act.IDLE, P.m_iActionIndex);
+        Assert.Equal(GameManager.ACTION_IDX.IDLE, Scene.player.m_iActionIndex);
+        Assert.All(Scene.dinos, dino => Assert.True(dino.isPanic));
+        Scene.player.Button_Roar();
+        Assert.Equal(GameManager.ACTION_IDX.IDLE, Scene.player.m_iActionIndex);
         Host.Run(3.4f);
-        Assert.False(B(0).interactable);
+        Assert.False(SkillButton(0).interactable);
         Host.Run(0.1f);
-        Assert.True(B(0).interactable);
+        Assert.True(SkillButton(0).interactable);
         Host.Run(11.8f);
-        Assert.True(d.isPanic);
+        Assert.True(dino.isPanic);
         Host.Run(0.2f);
-        Assert.False(d.isPanic);
+        Assert.False(dino.isPanic);
     }
 
     [Fact]
     public void Combo_HitsHeldTargetAndHeals()
     {
         StartRun();
-        S.Level_Skill_Combo = 1;
-        P.m_fHealthDepreciation = 150;
-        while (Hp > 100)
+        GameManager.savedGame.Level_Skill_Combo = 1;
+        Scene.player.m_fHealthDepreciation = 150;
+        while (PlayerHealth > 100)
         {
             Host.Step();
         }
-        P.m_fHealthDepreciation = 0;
-        DinoHandler d = Near(1, 3);
-        float hp = Hp, h = d.m_fHP;
+        Scene.player.m_fHealthDepreciation = 0;
+        DinoHandler dino = Near(1, 3);
+        float health = PlayerHealth, dinoHealth = dino.m_fHP;
         UnityEngine.Random.InitState(35);
-        C(1);
-        D.myTransJaw.SendMessage("OnTriggerEnter", d.GetComponent<Collider>());
-        var t = new List<float> { Time.time };
+        ClickSkill(1);
+        PlayerManager.pData.myTransJaw.SendMessage("OnTriggerEnter", dino.GetComponent<Collider>());
+        List<float> hitTimes = new List<float> { Time.time };
         for (int i = 0; i < 150; i++)
         {
             Host.Step();
-            if (d.m_fHP < h)
+            if (dino.m_fHP < dinoHealth)
             {
-                t.Add(Time.time);
-                h = d.m_fHP;
-                C(0);
+                hitTimes.Add(Time.time);
+                dinoHealth = dino.m_fHP;
+                ClickSkill(0);
             }
         }
-        Assert.Equal(5, t.Count);
+        Assert.Equal(5, hitTimes.Count);
         for (int i = 1; i < 5; i++)
         {
-            Assert.InRange(t[i] - t[i - 1], 0.5f, 0.56f);
+            Assert.InRange(hitTimes[i] - hitTimes[i - 1], 0.5f, 0.56f);
         }
-        Assert.InRange(Hp - hp, 88, 144);
-        Assert.True(B(0).interactable);
-        C(0);
-        Assert.Equal(Act.ROAR, P.m_iActionIndex);
+        Assert.InRange(PlayerHealth - health, 88, 144);
+        Assert.True(SkillButton(0).interactable);
+        ClickSkill(0);
+        Assert.Equal(GameManager.ACTION_IDX.ROAR, Scene.player.m_iActionIndex);
     }
 
     [Fact]
     public void Jump_LandingShockwaveHitsCreatures()
     {
         StartRun();
-        S.Level_Skill_Shock = 2;
-        C(2);
-        Assert.True(D.isJumping);
-        Assert.Equal(5, P.GetComponentInChildren<Animator>().GetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITEINDEX]));
-        Assert.False(B(2).interactable);
+        GameManager.savedGame.Level_Skill_Shock = 2;
+        ClickSkill(2);
+        Assert.True(PlayerManager.pData.isJumping);
+        Assert.Equal(5, Scene.player.GetComponentInChildren<Animator>().GetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.BITEINDEX]));
+        Assert.False(SkillButton(2).interactable);
         Host.Run(0.5f);
-        P.Set_Shockwave();
-        GameObject fx = GameObject.Find("Effect20");
-        Vector3 v = D.myPosition;
-        Assert.Equal(v + Vector3.up, fx.transform.position);
-        Assert.False(P.Get_DamageFromDino(10, 36, 0, v, false));
-        DinoHandler a = Scene.dinos[0], b = Scene.dinos[2];
-        fx.SendMessage("OnTriggerEnter", a.GetComponent<Collider>());
-        Assert.InRange(120 - a.m_fHP, 12, 36);
-        D.isInvincible = true;
-        fx.SendMessage("OnTriggerEnter", b.GetComponent<Collider>());
-        fx.SendMessage("OnTriggerEnter", b.GetComponent<Collider>());
-        Assert.Equal(0, b.m_fHP);
-        Assert.Equal(1, S.Kill);
-        D.isInvincible = false;
+        Scene.player.Set_Shockwave();
+        GameObject shockwave = GameObject.Find("Effect20");
+        Vector3 landing = PlayerManager.pData.myPosition;
+        Assert.Equal(landing + Vector3.up, shockwave.transform.position);
+        Assert.False(Scene.player.Get_DamageFromDino(10, 36, 0, landing, false));
+        DinoHandler hitDino = Scene.dinos[0], killedDino = Scene.dinos[2];
+        shockwave.SendMessage("OnTriggerEnter", hitDino.GetComponent<Collider>());
+        Assert.InRange(120 - hitDino.m_fHP, 12, 36);
+        PlayerManager.pData.isInvincible = true;
+        shockwave.SendMessage("OnTriggerEnter", killedDino.GetComponent<Collider>());
+        shockwave.SendMessage("OnTriggerEnter", killedDino.GetComponent<Collider>());
+        Assert.Equal(0, killedDino.m_fHP);
+        Assert.Equal(1, GameManager.savedGame.Kill);
+        PlayerManager.pData.isInvincible = false;
         Host.Run(0.3f);
-        Assert.True(P.Get_DamageFromDino(10, 36, 0, v, false));
+        Assert.True(Scene.player.Get_DamageFromDino(10, 36, 0, landing, false));
     }
 
     [Fact]
@@ -143,15 +139,15 @@ public class SkillTests : SceneFixture
         Near(0, 0);
         Bite();
         Pull(0, -50);
-        float z = D.myPosition.z;
+        float startZ = PlayerManager.pData.myPosition.z;
         Host.Step();
-        Assert.Equal(Act.DODGE, P.m_iActionIndex);
+        Assert.Equal(GameManager.ACTION_IDX.DODGE, Scene.player.m_iActionIndex);
         Assert.Equal("DODGE", ShownDigits());
         Host.Run(1.4f);
-        Assert.Equal(Act.DODGE, P.m_iActionIndex);
-        Assert.True(D.myPosition.z < z - 1);
+        Assert.Equal(GameManager.ACTION_IDX.DODGE, Scene.player.m_iActionIndex);
+        Assert.True(PlayerManager.pData.myPosition.z < startZ - 1);
         Host.Run(0.15f);
-        Assert.Equal(Act.MOVE, P.m_iActionIndex);
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
     }
 
     [Fact]
@@ -162,34 +158,34 @@ public class SkillTests : SceneFixture
         Bite();
         Pull(0, -50);
         Host.Step();
-        Assert.Equal(Act.MOVE, P.m_iActionIndex);
-        DinoHandler d = Near(0, 0);
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
+        DinoHandler dino = Near(0, 0);
         Host.Run(0.04f);
-        Assert.Equal(Act.MOVE, P.m_iActionIndex);
-        P.End_Bite();
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
+        Scene.player.End_Bite();
         Pull(40, -30);
         Host.Step();
-        Assert.Equal(Act.MOVE, P.m_iActionIndex);
-        d.Set_ThisAction(4, false);
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
+        dino.Set_ThisAction(4, false);
         Pull(0, -50);
         Host.Step();
-        Assert.Equal(Act.MOVE, P.m_iActionIndex);
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
     }
 
     [Fact]
     public void Continue_EndsAllCooldowns()
     {
         StartRun();
-        C(0);
+        ClickSkill(0);
         Host.Run(1.6f);
-        C(1);
+        ClickSkill(1);
         Host.Run(2.5f);
-        C(2);
-        int[] all = { 0, 1, 2 };
-        Assert.All(all, i => Assert.False(B(i).interactable));
-        P.Set_PopupContinue();
-        S.Jewel = 1;
+        ClickSkill(2);
+        int[] skillIndices = { 0, 1, 2 };
+        Assert.All(skillIndices, skillIndex => Assert.False(SkillButton(skillIndex).interactable));
+        Scene.player.Set_PopupContinue();
+        GameManager.savedGame.Jewel = 1;
         Scene.Click("Pop_AskContinue/Btn_Yes");
-        Assert.All(all, i => Assert.True(B(i).interactable));
+        Assert.All(skillIndices, skillIndex => Assert.True(SkillButton(skillIndex).interactable));
     }
 }

@@ -7,67 +7,97 @@ namespace MEC
 {
     public enum Segment { Update, LateUpdate }
 
-    public struct CoroutineHandle
-    {
-        public readonly int id;
-        public CoroutineHandle(int id) { this.id = id; }
-    }
-
     public class Timing : MonoBehaviour
     {
-        class Routine { public IEnumerator<float> it; public float wake; }
-
-        static Timing instance;
-        static int lastId;
-        static readonly List<Routine> updateList = new List<Routine>(), lateList = new List<Routine>();
-
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> c, Segment s = Segment.Update)
+        private class Routine
         {
-            if (ReferenceEquals(instance, null)) instance = new GameObject("Timing").AddComponent<Timing>();
-            var h = new CoroutineHandle(++lastId);
-            if (c == null) return h;
-            var r = new Routine { it = c };
-            if (Step(r)) (s == Segment.Update ? updateList : lateList).Add(r);
-            return h;
+            public IEnumerator<float> m_Steps;
+            public float m_fWakeTime;
         }
 
-        public static float WaitForSeconds(float s) => Time.time + s;
+        private static Timing s_Instance;
+        private static readonly List<Routine> s_UpdateRoutines = new List<Routine>();
+        private static readonly List<Routine> s_LateUpdateRoutines = new List<Routine>();
+
+        public static void RunCoroutine(IEnumerator<float> coroutine, Segment segment = Segment.Update)
+        {
+            if (ReferenceEquals(s_Instance, null))
+            {
+                s_Instance = new GameObject("Timing").AddComponent<Timing>();
+            }
+            if (coroutine == null)
+            {
+                return;
+            }
+            Routine routine = new Routine { m_Steps = coroutine };
+            if (Step(routine))
+            {
+                (segment == Segment.Update ? s_UpdateRoutines : s_LateUpdateRoutines).Add(routine);
+            }
+        }
+
+        public static float WaitForSeconds(float seconds)
+        {
+            return Time.time + seconds;
+        }
 
         // Called from Host.Clear: every coroutine dropped, a new Timing object made on next use.
         public static void KillAll()
         {
-            updateList.Clear();
-            lateList.Clear();
-            instance = null;
+            s_UpdateRoutines.Clear();
+            s_LateUpdateRoutines.Clear();
+            s_Instance = null;
         }
 
-        static bool Step(Routine r)
+        private static bool Step(Routine routine)
         {
             try
             {
-                if (!r.it.MoveNext()) return false;
-                r.wake = r.it.Current;
+                if (!routine.m_Steps.MoveNext())
+                {
+                    return false;
+                }
+                routine.m_fWakeTime = routine.m_Steps.Current;
                 return true;
             }
-            catch (Exception e)
+            catch (Exception exception)
             {
-                Debug.LogWarning("Timing: coroutine dropped after an exception: " + e);
+                Debug.LogWarning("Timing: coroutine dropped after an exception: " + exception);
                 return false;
             }
         }
 
-        static void Pass(List<Routine> list)
+        private static void Pass(List<Routine> routines)
         {
-            // a snapshot: coroutines started during the pass wait for the next one
-            foreach (var r in list.ToArray())
+            // A snapshot: coroutines started during the pass wait for the next one.
+            foreach (Routine routine in routines.ToArray())
             {
-                if (!list.Contains(r)) continue; // killed during the pass
-                if (Time.time < r.wake) continue;
-                if (!Step(r)) list.Remove(r);
+                // Killed during the pass, or not yet due.
+                if (!routines.Contains(routine) || Time.time < routine.m_fWakeTime)
+                {
+                    continue;
+                }
+                if (!Step(routine))
+                {
+                    routines.Remove(routine);
+                }
             }
         }
 
-        void Update() { if (ReferenceEquals(this, instance)) Pass(updateList); }
-        void LateUpdate() { if (ReferenceEquals(this, instance)) Pass(lateList); }
+        void Update()
+        {
+            if (ReferenceEquals(this, s_Instance))
+            {
+                Pass(s_UpdateRoutines);
+            }
+        }
+
+        void LateUpdate()
+        {
+            if (ReferenceEquals(this, s_Instance))
+            {
+                Pass(s_LateUpdateRoutines);
+            }
+        }
     }
 }
