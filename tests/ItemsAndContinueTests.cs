@@ -1,14 +1,11 @@
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class ItemsAndContinueTests : SceneFixture
 {
     const string ContinueYesButton = "Pop_AskContinue/Btn_Yes", AskContinuePopup = "Pop_AskContinue", GameOverPanel = "Page_InGame/Panel_GameOver";
     static readonly FieldInfo HealthField = typeof(PlayerManager).GetField("m_fHP", BindingFlags.NonPublic | BindingFlags.Instance);
-    static Image HealthBar => UiObject("Page_InGame/Img_HealthBar").GetComponent<Image>();
-    static float PlayerHealth => HealthBar.fillAmount * 200f;
     static bool IsShown(string path) => UiObject(path).activeSelf;
 
     static bool GetItem(GameManager.ITEM_IDX item) => Scene.player.Get_Item(item, PlayerManager.pData.myPosition + new Vector3(9f, 0f, 0f));

@@ -80,7 +80,7 @@ public class MovementTests : SceneFixture
         Assert.Equal(GameManager.GAME_STATE.PLAY, GameManager.m_iGameState);
         Assert.Equal(GameManager.ACTION_IDX.IDLE, Scene.player.m_iActionIndex);
         Host.Run(1f);
-        Assert.Equal(0.985f, UiObject("Page_InGame/Img_HealthBar").GetComponent<UnityEngine.UI.Image>().fillAmount, 3);
+        Assert.Equal(0.985f, HealthBar.fillAmount, 3);
         Assert.Equal(2, GameManager.savedGame.PlayTime);
     }
 

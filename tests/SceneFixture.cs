@@ -34,6 +34,10 @@ public abstract class SceneFixture : IDisposable
         return UiObject(path).GetComponent<UnityEngine.UI.Text>().text;
     }
 
+    /// <summary>The player's health bar in play; the scene's dinosaur has 200 health.</summary>
+    protected static UnityEngine.UI.Image HealthBar => UiObject("Page_InGame/Img_HealthBar").GetComponent<UnityEngine.UI.Image>();
+    protected static float PlayerHealth => HealthBar.fillAmount * 200f;
+
     /// <summary>The texts of the damage digits shown, in the digits' order, joined by ", ".</summary>
     protected static string ShownDigits()
     {

@@ -5,8 +5,6 @@ using Xunit;
 
 public class SkillTests : SceneFixture
 {
-    static float PlayerHealth => UiObject("Page_InGame/Img_HealthBar").GetComponent<Image>().fillAmount * 200;
-
     static Button SkillButton(int skillIndex) => UiObject("Page_InGame/Panel_Buttons/Panel_Skill_" + skillIndex).GetComponent<Button>();
 
     static void ClickSkill(int skillIndex) => Scene.Click("Page_InGame/Panel_Buttons/Panel_Skill_" + skillIndex);
