@@ -19,7 +19,7 @@ public class GameManager : MonoBehaviour
         public int Level_Skill_Cry, Level_Skill_Combo, Level_Skill_Shock, Level_Item_Meat, Level_Item_Multi, Level_Item_Bone;
         public float Health, Attack, Speed;
         public bool isRewarded;
-        public string RewardedTime = System.DateTime.MinValue.ToString();
+        public string RewardedTime = System.DateTime.MinValue.ToString("o");
     }
 
     public class GameData

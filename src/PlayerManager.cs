@@ -632,7 +632,8 @@ public class PlayerManager : MonoBehaviour
             if (GameManager.gData.isFollowCam)
             {
                 float camAngleTemp = 360 - PlayerManager.pData.myTransform.eulerAngles.y;
-                m_fStickDirection = Mathf.Atan2(axisDistance.y, axisDistance.x) * Mathf.Rad2Deg;
+                // The keys' signed angle from up, which is the body's facing in this mode.
+                m_fStickDirection = Mathf.Atan2(axisDistance.x, axisDistance.y) * Mathf.Rad2Deg;
                 // In follow-cam mode, backward input is turned into a sideways turn so the player
                 // never walks away from the camera. For example, down-left becomes left with no
                 // forward part.
@@ -1071,7 +1072,7 @@ public class PlayerManager : MonoBehaviour
             if (is_Dodgeable())
             {
                 // Pulling the stick more than 120 degrees away from the facing triggers a dodge.
-                // In keyboard follow-cam mode the value is signed from atan2.
+                // In follow-cam mode the value is signed from atan2.
                 if (m_fStickDirection > 120 || m_fStickDirection < -120)
                 {
                     Set_Action(GameManager.ACTION_IDX.DODGE, 0);
@@ -1826,8 +1827,10 @@ public class PlayerManager : MonoBehaviour
                 gapTypeKey = "interstitial";
             }
             //从次， key需要自适应 native和interstitial
-            AndroidJavaClass jc = new AndroidJavaClass("edu.Ka");
-            jc.CallStatic("showKds", gapTypeKey, 6);
+            using (AndroidJavaClass jc = new AndroidJavaClass("edu.Ka"))
+            {
+                jc.CallStatic("showKds", gapTypeKey, 6);
+            }
         }
 
         inGameManager.Set_InGameResult();
@@ -2053,7 +2056,7 @@ public class PlayerManager : MonoBehaviour
             {
                 damage *= 0.75f + randomDamage * 0.002f;
             }
-            if (randomDamage * randomDamage < range + m_fDistance || damage < 1f)
+            if (randomDamage * randomDamage < range + distance || damage < 1f)
             {
                 damage = 0f;
                 txtIdx = 2;

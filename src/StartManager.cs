@@ -84,9 +84,8 @@ public class StartManager : MonoBehaviour
         rect_Currency = transform.Find("Panel_Currency").GetComponent<RectTransform>();
         rect_Dino = transform.Find("Panel_Dino").GetComponent<RectTransform>();
 
-        // RewardedTime is the string written by DateTime.ToString() in Get_Rewarded. Both
-        // conversions use the current culture, so a change of device locale between saving and
-        // loading can make this parse fail.
+        // RewardedTime is written by Get_Rewarded in the round-trip ISO 8601 form, which this
+        // parse reads in every culture, so a change of device locale cannot make it fail.
         rewardedTime = System.Convert.ToDateTime(GameManager.savedGame.RewardedTime);
         
         PlayerPrefs.SetString("GAMETYPE","AD");
@@ -127,12 +126,14 @@ public class StartManager : MonoBehaviour
                 textchild.GetComponent<Text>().alignment = TextAnchor.MiddleCenter;
                 (moreGameBtn.transform as RectTransform).anchoredPosition = new Vector2(-350, 0);
                 (moreGameBtn.transform as RectTransform).sizeDelta = new Vector2(120, 30);
-                // Each click creates a new Java class handle and asks the native side to open its
-                // game list.
+                // Each click opens a Java class handle, asks the native side to open its game list
+                // and releases the handle.
                 moreGameBtn.GetComponent<Button>().onClick.AddListener(delegate()
                 {
-                    AndroidJavaClass jc = new AndroidJavaClass("com.ralvelio.MotoHillBikeRacing.AddMoreGame");
-                    jc.CallStatic("JumpLeisureSubject");
+                    using (AndroidJavaClass jc = new AndroidJavaClass("com.ralvelio.MotoHillBikeRacing.AddMoreGame"))
+                    {
+                        jc.CallStatic("JumpLeisureSubject");
+                    }
                     Debug.Log("====>更多精彩");
                 });
                 Debug.Log("====>创建更多精彩完成");
@@ -423,7 +424,7 @@ public class StartManager : MonoBehaviour
     {
         currentTime = System.DateTime.Now;
         GameManager.savedGame.isRewarded = true;
-        GameManager.savedGame.RewardedTime = currentTime.ToString();
+        GameManager.savedGame.RewardedTime = currentTime.ToString("o");
         rewardedTime = currentTime;
         GameManager.SaveGame();
 

@@ -149,6 +149,23 @@ public class MovementTests : SceneFixture
     }
 
     [Fact]
+    public void FollowCam_BackKeyDodgesABiteAndLeftKeyDoesNot()
+    {
+        Replay(true);
+        Scene.player.Set_StickUp();
+        DinoHandler dino = Near(2);
+        Host.Run(1.6f);
+        Assert.True(dino.isBiting);
+        Host.SetAxis("Horizontal", -1);
+        Host.Step();
+        Assert.Equal(GameManager.ACTION_IDX.MOVE, Scene.player.m_iActionIndex);
+        Host.SetAxis("Horizontal", 0);
+        Host.SetAxis("Vertical", -1);
+        Host.Step();
+        Assert.Equal(GameManager.ACTION_IDX.DODGE, Scene.player.m_iActionIndex);
+    }
+
+    [Fact]
     public void Collisions_PushBackAndBlockOneMoveFrame()
     {
         StartRun();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -42,8 +43,13 @@ public class StartPageTests : SceneFixture
 
     static void Reload(DateTime rewardedTime)
     {
+        Reload(JsonUtility.ToJson(new GameManager.SavedGame { isRewarded = true, RewardedTime = rewardedTime.ToString() }));
+    }
+
+    static void Reload(string savedGame)
+    {
         Host.Clear();
-        PlayerPrefs.SetString("SavedGame", JsonUtility.ToJson(new GameManager.SavedGame { isRewarded = true, RewardedTime = rewardedTime.ToString() }));
+        PlayerPrefs.SetString("SavedGame", savedGame);
         Scene.Load();
         Host.Play();
         Host.Step();
@@ -177,6 +183,25 @@ public class StartPageTests : SceneFixture
         Assert.Equal("" + jewels, Text(StartPage + "/Panel_Currency/Txt_Jewel"));
         Scene.Click("Pop_AdReward/Btn_OK");
         Assert.False(UiObject("Pop_AdReward").activeSelf);
+    }
+
+    [Fact]
+    public void Rewarded_TimeReadsBackAfterTheLocaleChanges()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Send("Get_Rewarded");
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Reload(PlayerPrefs.GetString("SavedGame"));
+            Assert.True(GameManager.savedGame.isRewarded);
+            Assert.Matches(Countdown, Text(AdButton + "Txt_RemainTime"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

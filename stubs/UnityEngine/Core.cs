@@ -393,7 +393,7 @@ namespace UnityEngine
     }
 
     /// <summary>Nothing native runs: each call is logged and kept in Host.NativeCalls.</summary>
-    public class AndroidJavaClass
+    public class AndroidJavaClass : IDisposable
     {
         private readonly string m_sClassName;
 
@@ -404,6 +404,12 @@ namespace UnityEngine
             string call = m_sClassName + "." + methodName + "(" + string.Join(", ", args) + ")";
             Host.NativeCalls.Add(call);
             Debug.Log("Native call: " + call);
+        }
+
+        /// <summary>A real handle releases its Java reference; this one holds none and logs the release.</summary>
+        public void Dispose()
+        {
+            Debug.Log("Native release: " + m_sClassName);
         }
     }
 
