@@ -864,7 +864,7 @@ public class PlayerManager : MonoBehaviour
                     m_vTargetPosition.y = TerrainManager.get_MyHeight.Invoke(m_vTargetPosition) + m_fOffsetY;
                     // The angle is measured from +Z toward +X and normalised to 0..360 to match
                     // eulerAngles.y.
-                    m_fTargetAngle = Mathf.Atan2(m_vMoveDirection.x, m_vMoveDirection.z) * 57.29578f;  // Mathf.Rad2Deg
+                    m_fTargetAngle = Mathf.Atan2(m_vMoveDirection.x, m_vMoveDirection.z) * Mathf.Rad2Deg;
                     if (m_fTargetAngle < 0f)
                     {
                         m_fTargetAngle += 360f;
@@ -1307,7 +1307,7 @@ public class PlayerManager : MonoBehaviour
             {
                 m_vMoveDirection = trans_HoldedOne.position + dinoHandler.m_vAlarmPos - PlayerManager.pData.myTransJaw.position;
                 m_vMoveDirection.Normalize();
-                m_fTargetAngle = Mathf.Atan2(m_vMoveDirection.x, m_vMoveDirection.z) * 57.29578f;  // Mathf.Rad2Deg
+                m_fTargetAngle = Mathf.Atan2(m_vMoveDirection.x, m_vMoveDirection.z) * Mathf.Rad2Deg;
                 if (m_fTargetAngle < 0f)
                 {
                     m_fTargetAngle += 360f;
@@ -1646,7 +1646,7 @@ public class PlayerManager : MonoBehaviour
     {
         m_vMoveDirection = destination - PlayerManager.pData.myPosition;
         m_vMoveDirection.Normalize();
-        m_fTargetAngle = Mathf.Atan2(m_vMoveDirection.x, m_vMoveDirection.z) * 57.29578f;  // Mathf.Rad2Deg
+        m_fTargetAngle = Mathf.Atan2(m_vMoveDirection.x, m_vMoveDirection.z) * Mathf.Rad2Deg;
         if (m_fTargetAngle < 0f)
         {
             m_fTargetAngle += 360f;
