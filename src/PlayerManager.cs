@@ -210,7 +210,7 @@ public class PlayerManager : MonoBehaviour
         eff_SerialAttack = myJaw.transform.Find("Eff_Skill").gameObject;
         eff_SerialAttack.SetActive(false);
 
-        eff_ShockWave = GameObject.Find("Effect20").gameObject;
+        eff_ShockWave = GameObject.Find("Effect20");
         eff_ShockWave.SetActive(false);
 
         set_WaterStep = new dlg_SetWaterStep(transform.GetChild(0).GetComponent<PlayerSoundMgr>().Set_Splash);
@@ -307,7 +307,7 @@ public class PlayerManager : MonoBehaviour
         m_fAttackRange *= m_fAttackRange;
 
         GameObject mkAlarm = transform.Find("Mark_Alarm").gameObject;
-        m_vAlarmPos = new Vector3(mkAlarm.transform.localPosition.x, mkAlarm.transform.localPosition.y, mkAlarm.transform.localPosition.z);
+        m_vAlarmPos = mkAlarm.transform.localPosition;
         sr_Mark = mkAlarm.GetComponent<SpriteRenderer>();
         sr_Mark.enabled = false;
         // Max health, attack and speed are recomputed from level on every call, overwriting the
@@ -433,7 +433,7 @@ public class PlayerManager : MonoBehaviour
     {
         // Statics are cleared only by the enabled instance, so a disabled duplicate does not wipe
         // the live player's data.
-        if (base.enabled)
+        if (enabled)
         {
             PlayerManager.babyUpdater = null;
             PlayerManager.pData = null;
@@ -1523,7 +1523,7 @@ public class PlayerManager : MonoBehaviour
             if (m_iComboCount > 1)
             {
                 // Each chained hit adds 10%. The third hit in a row deals 1.2 times.
-                damage += damage * 0.1f * (float)(m_iComboCount - 1);
+                damage += damage * 0.1f * (m_iComboCount - 1);
             }
             if (isCharging)
             {
@@ -1552,7 +1552,7 @@ public class PlayerManager : MonoBehaviour
             {
                 // Combo hits heal 20 to 34 (upper bound excluded) plus 2 per combo level.
                 int recover = UnityEngine.Random.Range(20, 35) + GameManager.savedGame.Level_Skill_Combo * 2;
-                m_fHP += (float)recover;
+                m_fHP += recover;
                 set_DamageDigits(PlayerManager.pData.myTransform, -1, -recover, 5, m_vAlarmPos, false, m_iComboCount);
                 eff_Heal.SetActive(true);
             }
@@ -1695,7 +1695,7 @@ public class PlayerManager : MonoBehaviour
         {
             return;
         }
-        obj_Collided = other.transform.gameObject;
+        obj_Collided = other.gameObject;
         // tagStrings[3] pushes the player back hard (10x). A creature of tagStrings[2] pushes back
         // gently (3x). Both block the next move frame.
         if (obj_Collided.CompareTag(GameManager.tagStrings[3]))
@@ -1857,7 +1857,7 @@ public class PlayerManager : MonoBehaviour
     public bool Continue_Yes(bool isJewel)
     {
         // A continue earned through an ad is free and consumes the ad flag.
-        if (PlayerManager.isAd == true)//游戏内视频产生的
+        if (PlayerManager.isAd)//游戏内视频产生的
         {
             UISoundManager.play_UISound(UISoundManager.UISOUND_IDX.LEVELUP);
             

@@ -96,7 +96,7 @@ public class StartManager : MonoBehaviour
         // nor MEIZU.
         if(TextAdd == null&&PlayerPrefs.GetString("PHONE")!="XIAOMI"&&PlayerPrefs.GetString("PHONE")!="MEIZU")
         {
-            TextAdd = GameObject.Instantiate(new GameObject("TextAdd", typeof(Text)), GameObject.Find("UI Canvas").transform.Find("Page_Start/Panel_Buttons").transform);
+            TextAdd = GameObject.Instantiate(new GameObject("TextAdd", typeof(Text)), GameObject.Find("UI Canvas").transform.Find("Page_Start/Panel_Buttons"));
             (TextAdd.transform as RectTransform).anchoredPosition = new Vector2(0, 50);
             (TextAdd.transform as RectTransform).sizeDelta = new Vector2(350, 50);
             TextAdd.GetComponent<Text>().text = "客服邮箱：support@mail.example";
@@ -111,7 +111,7 @@ public class StartManager : MonoBehaviour
             if (moreGameBtn == null)
             {
                 moreGameBtn = new GameObject("moreGameBtn", typeof(Button), typeof(Image));
-                moreGameBtn.transform.parent = GameObject.Find("UI Canvas").transform.Find("Page_Start/Panel_Buttons").transform;
+                moreGameBtn.transform.parent = GameObject.Find("UI Canvas").transform.Find("Page_Start/Panel_Buttons");
                 GameObject textchild = new GameObject("text1", typeof(Text));
                 moreGameBtn.GetComponent<Image>().color = new Color((159 / 255f), (159 / 255f), (160 / 255f));
                 textchild.transform.parent = moreGameBtn.transform;

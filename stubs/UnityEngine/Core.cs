@@ -42,7 +42,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_isActive; } }
         public bool activeInHierarchy { get { return m_isActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
@@ -365,7 +364,6 @@ namespace UnityEngine
         public Collision(GameObject other) { gameObject = other; }
 
         public GameObject gameObject { get; private set; }
-        public Transform transform { get { return gameObject.transform; } }
     }
 
     /// <summary>Flat ground: the height relative to the terrain object is 0 everywhere.</summary>
