@@ -63,26 +63,26 @@ public static class Program
         }
     }
 
-    private static void Print(Transform t, string path)
+    private static void Print(Transform node, string path)
     {
-        if (t == null || !t.gameObject.activeSelf)
+        if (node == null || !node.gameObject.activeSelf)
         {
             return;
         }
-        path += "/" + t.name;
-        Text text = t.GetComponent<Text>();
+        path += "/" + node.name;
+        Text text = node.GetComponent<Text>();
         if (text != null && text.enabled && text.text != "")
         {
             Console.WriteLine("   " + path + ": " + text.text.Replace("\n", " "));
         }
-        Image bar = t.GetComponent<Image>();
+        Image bar = node.GetComponent<Image>();
         if (bar != null && bar.fillAmount < 1f)
         {
             Console.WriteLine("   " + path + ": bar " + (bar.fillAmount * 100f).ToString("0") + "%");
         }
-        for (int i = 0; i < t.childCount; i++)
+        for (int i = 0; i < node.childCount; i++)
         {
-            Print(t.GetChild(i), path);
+            Print(node.GetChild(i), path);
         }
     }
 }

@@ -34,7 +34,7 @@ public class PlayerManager : MonoBehaviour
     /// Each egg heals 50 plus 15 per meat level, so level 2 heals 80.
     /// </summary>
     public static float m_fEggsValue { get { return 50 + GameManager.savedGame.Level_Item_Meat * 15; } }
-    public static int m_fItemValue { get { return 1 + GameManager.savedGame.Level_Item_Multi; } }
+    public static int m_iItemValue { get { return 1 + GameManager.savedGame.Level_Item_Multi; } }
     /// <summary>
     /// Invincibility lasts 20 s plus 5 s per bone level.
     /// </summary>
@@ -71,7 +71,7 @@ public class PlayerManager : MonoBehaviour
     private float m_fStickDirection;
     private float stickDistance;
     private float stickAngle;
-    private int[,] tempPoints;
+    private int[,] killPoints;
     private int m_iComboCount;
     private int m_iComboAttackCount;
     private bool isStick;
@@ -250,7 +250,7 @@ public class PlayerManager : MonoBehaviour
         // Each row is indexed by the m_DinoTypes value of a creature and holds experience, score
         // and coins for a kill, in that order. The row count must cover every index that map
         // returns.
-        tempPoints = new int[,]{    { 22, 70, 30 }, { 50, 500, 40 }, { 70, 1000, 70 }, { 24, 50, 20 },
+        killPoints = new int[,]{    { 22, 70, 30 }, { 50, 500, 40 }, { 70, 1000, 70 }, { 24, 50, 20 },
                                     { 10, 30, 2 }, { 20, 200, 10 }, { 10, 30, 2 }, { 75, 700, 50 },
                                     { 22, 70, 30 }, { 24, 50, 20 }, { 80, 1200, 100 }, { 15, 100, 5 },
                                     { 30, 100, 10 }, { 10, 30, 2 }, { 15, 100, 5 } };
@@ -295,15 +295,15 @@ public class PlayerManager : MonoBehaviour
     {
         // Scale grows 5% per level and is capped at 2 from level 20 on. For example, level 4 gives
         // 1.2.
-        float playerMode = 1f + GameManager.savedGame.Level * 0.05f;
-        if (playerMode > 2f)
+        float playerScale = 1f + GameManager.savedGame.Level * 0.05f;
+        if (playerScale > 2f)
         {
-            playerMode = 2f;
+            playerScale = 2f;
         }
-        PlayerManager.pData.myTransform.localScale = new Vector3(playerMode, playerMode, playerMode);
+        PlayerManager.pData.myTransform.localScale = new Vector3(playerScale, playerScale, playerScale);
         // The range is stored squared because it is compared with sqrMagnitude distances. Level 4
         // gives 6 units, stored as 36. Level 20 and above gives 10, stored as 100.
-        m_fAttackRange = 5f * playerMode;
+        m_fAttackRange = 5f * playerScale;
         m_fAttackRange *= m_fAttackRange;
 
         GameObject mkAlarm = transform.Find("Mark_Alarm").gameObject;
@@ -1043,7 +1043,7 @@ public class PlayerManager : MonoBehaviour
         return isBitten;
     }
 
-    private void Do_Move(float m_Speed)
+    private void Do_Move(float speed)
     {
         if (!isMovable)
         {
@@ -1097,7 +1097,7 @@ public class PlayerManager : MonoBehaviour
             // This is the turn still remaining, 0..360. Above 30 and up to 180 picks turn
             // animation 2, 180 to 330 picks 3, and anything else runs straight.
             float angle = (PlayerManager.pData.myTransform.eulerAngles.y + 360 - m_fTargetAngle) % 360f;
-            int MOVEINDEX_NEW = m_Animator.GetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.MOVEINDEX]);
+            int moveIndex = m_Animator.GetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.MOVEINDEX]);
 
             m_vTargetPosition = PlayerManager.pData.myPosition + PlayerManager.pData.myTransform.forward;
             // A stick held within 60 px walks (index 0); the turn and straight indices are the run's.
@@ -1107,14 +1107,14 @@ public class PlayerManager : MonoBehaviour
             }
             else if (angle > 30 && angle <= 180)
             {
-                if (!MOVEINDEX_NEW.Equals(2))
+                if (!moveIndex.Equals(2))
                 {
                     m_Animator.SetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.MOVEINDEX], 2);
                 }
             }
             else if (angle > 180 && angle < 330)
             {
-                if (!MOVEINDEX_NEW.Equals(3))
+                if (!moveIndex.Equals(3))
                 {
                     m_Animator.SetInteger(GameManager.m_AnimHashes[GameManager.ANIM_IDX.MOVEINDEX], 3);
                 }
@@ -1134,7 +1134,7 @@ public class PlayerManager : MonoBehaviour
         // them.
         m_vTargetPosition.y = TerrainManager.get_MyHeight.Invoke(PlayerManager.pData.myPosition + PlayerManager.pData.myTransform.forward * 0.3f) 
                                     + m_fOffsetY;
-        PlayerManager.pData.myPosition = Vector3.Lerp(PlayerManager.pData.myPosition, m_vTargetPosition, m_Speed * GameManager.m_fDeltaTime);
+        PlayerManager.pData.myPosition = Vector3.Lerp(PlayerManager.pData.myPosition, m_vTargetPosition, speed * GameManager.m_fDeltaTime);
     }
     private void Set_Action(GameManager.ACTION_IDX _action, int _actionIdx)
     {
@@ -1392,8 +1392,8 @@ public class PlayerManager : MonoBehaviour
 
     void Set_ShockWaveDamage(GameObject _obj)
     {
-        DinoHandler dinoTemp = _obj.GetComponent<DinoHandler>();
-        if (dinoTemp.m_fHP <= 0f)
+        DinoHandler shockedDino = _obj.GetComponent<DinoHandler>();
+        if (shockedDino.m_fHP <= 0f)
         {
             // Dead targets are skipped, so a shockwave never scores or rewards the same kill
             // twice.
@@ -1408,11 +1408,11 @@ public class PlayerManager : MonoBehaviour
         // remaining HP.
         if (PlayerManager.pData.isInvincible)
         {
-            damageTotal = dinoTemp.m_fHP + 1;
+            damageTotal = shockedDino.m_fHP + 1;
         }
-        dinoTemp.m_fHP -= damageTotal;
+        shockedDino.m_fHP -= damageTotal;
         int colorIdx = -1;
-        if (dinoTemp.m_fHP <= 0f)
+        if (shockedDino.m_fHP <= 0f)
         {
             colorIdx = 0;
         }
@@ -1421,11 +1421,11 @@ public class PlayerManager : MonoBehaviour
             colorIdx = -1;
         }
         // The shown damage is truncated to int, so a hit of 14.9 shows as 14.
-        set_DamageDigits(_obj.transform, colorIdx, (int)damageTotal, 2, dinoTemp.m_vAlarmPos, true, m_iComboCount);
+        set_DamageDigits(_obj.transform, colorIdx, (int)damageTotal, 2, shockedDino.m_vAlarmPos, true, m_iComboCount);
         // This runs for any creature the shockwave touches, not only the held one.
         // Check_GameHealth only refreshes the health bar when the handler belongs to the held
         // object.
-        Check_GameHealth(dinoTemp);
+        Check_GameHealth(shockedDino);
     }
 
     private void Set_DamageToDino(float damage, int txtIdx)
@@ -1992,10 +1992,10 @@ public class PlayerManager : MonoBehaviour
                 GameManager.savedGame.Kill++;
                 // Rewards are the base value plus a tenth per creature level, using integer
                 // division. Base 22 at level 5 gives 22 + 110/10 = 33.
-                PlayerManager.pData.m_iExpCurrent += tempPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 0] + tempPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 0] * _Handler.m_iLevel / 10;
+                PlayerManager.pData.m_iExpCurrent += killPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 0] + killPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 0] * _Handler.m_iLevel / 10;
                 inGameManager.Set_ExpCurrent(PlayerManager.pData.m_iExpCurrent);
-                inGameManager.Set_Score(tempPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 1] + tempPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 1] * _Handler.m_iLevel / 10);
-                inGameManager.Set_Coin(tempPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 2] + tempPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 2] * _Handler.m_iLevel / 10);
+                inGameManager.Set_Score(killPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 1] + killPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 1] * _Handler.m_iLevel / 10);
+                inGameManager.Set_Coin(killPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 2] + killPoints[GameManager.m_DinoTypes[_Handler.m_iDinoType], 2] * _Handler.m_iLevel / 10);
             }
             // Killing outside a hold or combo heals 30% of the creature's max health.
             if (!PlayerManager.pData.isCatching && !PlayerManager.pData.isSerialAttack)
@@ -2008,7 +2008,7 @@ public class PlayerManager : MonoBehaviour
         }
     }
 
-    public bool Get_DamageFromDino(float damage, float range, float distance, Vector3 jawTransform, bool _critical)
+    public bool Get_DamageFromDino(float damage, float range, float distance, Vector3 jawPosition, bool _critical)
     {
         // Skills, dodging, invincibility, the shockwave window, roaring and eating all make the
         // player immune. A false return means no hit landed.
@@ -2021,7 +2021,7 @@ public class PlayerManager : MonoBehaviour
         {
             return false;
         }
-        bool isCritial = false;
+        bool isCritical = false;
         float randomDamage = UnityEngine.Random.Range(0f, 100f);
         int txtIdx = -1;
         if (distance <= range * 0.5f)
@@ -2034,7 +2034,7 @@ public class PlayerManager : MonoBehaviour
                 if (damage < m_fHP)
                 {
                     txtIdx = 1;
-                    isCritial = true;
+                    isCritical = true;
                 }
             }
             else
@@ -2073,7 +2073,7 @@ public class PlayerManager : MonoBehaviour
             {
                 txtIdx = 0;
             }
-            if (isCritial)
+            if (isCritical)
             {
                 Set_Action(GameManager.ACTION_IDX.HIT, 0);
                 sr_Mark.enabled = true;

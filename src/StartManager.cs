@@ -673,52 +673,52 @@ public class StartManager : MonoBehaviour
             }
             else
             {
-                int alpha = Random.Range(0, 100);
-                if (alpha < 4)
+                int rewardAmount = Random.Range(0, 100);
+                if (rewardAmount < 4)
                 {
-                    alpha = 10;
+                    rewardAmount = 10;
                 }
-                else if (alpha < 8)
+                else if (rewardAmount < 8)
                 {
-                    alpha = 9;
+                    rewardAmount = 9;
                 }
-                else if (alpha < 14)
+                else if (rewardAmount < 14)
                 {
-                    alpha = 8;
+                    rewardAmount = 8;
                 }
-                else if (alpha < 22)
+                else if (rewardAmount < 22)
                 {
-                    alpha = 7;
+                    rewardAmount = 7;
                 }
-                else if (alpha < 31)
+                else if (rewardAmount < 31)
                 {
-                    alpha = 6;
+                    rewardAmount = 6;
                 }
-                else if (alpha < 41)
+                else if (rewardAmount < 41)
                 {
-                    alpha = 5;
+                    rewardAmount = 5;
                 }
-                else if (alpha < 53)
+                else if (rewardAmount < 53)
                 {
-                    alpha = 4;
+                    rewardAmount = 4;
                 }
-                else if (alpha < 67)
+                else if (rewardAmount < 67)
                 {
-                    alpha = 3;
+                    rewardAmount = 3;
                 }
-                else if (alpha < 82)
+                else if (rewardAmount < 82)
                 {
-                    alpha = 2;
+                    rewardAmount = 2;
                 }
                 else
                 {
-                    alpha = 1;
+                    rewardAmount = 1;
                 }
-                txt_RewardAmount.text = "+" + alpha;
+                txt_RewardAmount.text = "+" + rewardAmount;
 
                 UISoundManager.play_UISound(UISoundManager.UISOUND_IDX.LEVELUP);
 
-                GameManager.savedGame.Jewel += alpha;
+                GameManager.savedGame.Jewel += rewardAmount;
                 UIItemManager.set_JewelText();
                 GameManager.SaveGame();
 
@@ -744,7 +744,7 @@ public class StartManager : MonoBehaviour
     /// Grants a fixed 10 jewels and saves right away. Unlike Get_Rewarded, it does not set
     /// isRewarded or start the roll, and the come-back line is left blank.
     /// </summary>
-    public void Reward(string AdId)
+    public void Reward(string adId)
     {
         pop_AdReward.SetActive(true);
         int lang = PlayerPrefs.GetInt("Language");
