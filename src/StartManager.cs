@@ -1,13 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-
-#region
-
 using System.Collections.Generic;
 using MEC;
 using Random = UnityEngine.Random;
-
-#endregion
 
 
 /// <summary>
